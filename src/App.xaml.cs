@@ -50,7 +50,7 @@ public partial class App : Application
 
         // The update check is not awaited, so startup continues while it runs.
         _serviceProvider.GetRequiredService<IUpdateService>()
-            .CheckForUpdatesAsync(forceWindow: true);
+            .CheckForUpdatesAsync(suppressAdditionalMessages: true);
     }
 
     protected override void OnExit(ExitEventArgs e)

@@ -10,7 +10,7 @@ internal static class BinaryReaderExtensions
     /// Reads UTF-16LE two bytes at a time until a zero char or end of stream. The terminator is
     /// consumed but not returned. A trailing odd byte is read and dropped.
     /// </summary>
-    public static string ReadNullTerminatedUnicodeString(this BinaryReader reader)
+    public static string ReadNullTerminatedUnicodeString(BinaryReader reader)
     {
         var result = new StringBuilder();
 
@@ -39,7 +39,7 @@ internal static class BinaryReaderExtensions
     /// reads the maximum possible byte count in one go and seeks back over the bytes it did not
     /// need.
     /// </summary>
-    public static string ReadCharLengthPrefixedString(this BinaryReader reader, Encoding encoding)
+    public static string ReadCharLengthPrefixedString(BinaryReader reader, Encoding encoding)
     {
         // Rewinding the unconsumed bytes requires a seekable stream.
         if (!reader.BaseStream.CanSeek)

@@ -242,7 +242,7 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
         Environment.Exit(0);
     }
 
-    private void OnSelectedResolutionIndexChanged(int value)
+    partial void OnSelectedResolutionIndexChanged(int value)
     {
         switch (value)
         {
@@ -261,7 +261,7 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
         }
     }
 
-    private void OnSelectedPositionIndexChanged(int value)
+    partial void OnSelectedPositionIndexChanged(int value)
     {
         // Index 0 is "Default"
         if (value != 0)
@@ -274,7 +274,7 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
 
     // Language is set in a translated string, but different dictionary file may
     // have different "display name" string value. Use this mapping to bridge the gap.
-    private void OnSelectedLanguageChanged(string value)
+    partial void OnSelectedLanguageChanged(string value)
     {
         // A display name with no mapped file falls back to "english".
         Options.PreferredLanguage = _displayNameToLanguage.ContainsKey(value)
@@ -282,7 +282,7 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
             : "english";
     }
 
-    private void OnSelectedVersionChanged(string value)
+    partial void OnSelectedVersionChanged(string value)
     {
         // Index 0 is the Default label and is stored as "default".
         Options.PreferredGameVersion = AvailableVersions.IndexOf(value) == 0 ? "default" : value;
