@@ -130,12 +130,6 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
             : AvailableVersions.First();
 
         // Language settings
-        // Get the language dictionary's display name and override
-        // to make this easier to match between UI and file system.
-        SelectedLanguage = Application.Current
-                .TryFindResource($"LANGUAGENAME.{Options.PreferredLanguage.ToUpperInvariant()}") as string
-                           ?? $"MISSING: LANGUAGENAME.{Options.PreferredLanguage.ToUpperInvariant()}";
-
         // Each *.csf file name gives a language. For example, German.csf gives key
         // LANGUAGENAME.GERMAN and stored value "german".
         var installFiles = Directory.EnumerateFiles(Path.Combine(registry.InstallPath, "Launcher"), "*.csf")
@@ -153,6 +147,12 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
             // throwing.
             _displayNameToLanguage[displayName] = lang.ToLowerInvariant();
         }
+
+        // Get the language dictionary's display name and override
+        // to make this easier to match between UI and file system.
+        SelectedLanguage = Application.Current
+                .TryFindResource($"LANGUAGENAME.{Options.PreferredLanguage.ToUpperInvariant()}") as string
+                           ?? $"MISSING: LANGUAGENAME.{Options.PreferredLanguage.ToUpperInvariant()}";
     }
 
     [RelayCommand]
