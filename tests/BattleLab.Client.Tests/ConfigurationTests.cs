@@ -2,6 +2,8 @@ namespace BRAVIFEN.BattleLab.Client.Tests;
 
 using BRAVIFEN.BattleLab.Client.Core.Configuration;
 using BRAVIFEN.BattleLab.Client.Core.Extensions;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using Microsoft.Extensions.Configuration;
 using Xunit;
 
@@ -30,4 +32,22 @@ public class ConfigurationTests
     {
         Assert.Throws<FileNotFoundException>(() => new ConfigurationBuilder().AddJsonFileEmbedded("appsettings.missing.json"));
     }
+
+    [Fact]
+    public void EnglishStringsHoldTheConfiguredCaptionKeysButNotTheOnesRefreshAdds()
+    {
+        var client = TestLauncher.LoadConfiguration().GetRequiredSection(nameof(ClientConfig)).Get<ClientConfig>()!;
+        XNamespace xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
+
+        var keys = XDocument.Load(StringsFile()).Root!.Elements().Select(e => (string?)e.Attribute(xaml + "Key")).ToList();
+
+        Assert.Contains(client.CaptionResourceKey, keys);
+        Assert.Contains(client.ErrorCaptionResourceKey, keys);
+        Assert.Contains("SPLASH.FADETEXT", keys);
+        Assert.DoesNotContain("LAUNCHER.CAPTION", keys);
+        Assert.DoesNotContain("LAUNCHER.ERRORCAPTION", keys);
+    }
+
+    private static string StringsFile([CallerFilePath] string testFile = "") =>
+        Path.Combine(Path.GetDirectoryName(testFile)!, "..", "..", "src", "Resources", "Localization", "strings-english.xaml");
 }

@@ -1,5 +1,6 @@
 using BRAVIFEN.BattleLab.Client.MVVM.Models;
 using BRAVIFEN.BattleLab.Client.MVVM.ViewModels.Contracts;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -16,6 +17,11 @@ public partial class GameBrowserWindow : Window {
         InitializeComponent();
         DataContext = viewModel;
     }
+
+    /// <summary>
+    /// The launcher's version, shown in the window's status bar.
+    /// </summary>
+    public string VersionFromAssembly => Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? "";
 
     /// <summary>
     /// Left clicks on placeholder rows, whose Replay or Mod has a null or empty Name, are marked
