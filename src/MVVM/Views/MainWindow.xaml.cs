@@ -23,7 +23,8 @@ public partial class MainWindow : Window {
         if (isUiMode)
             return;
 
-        // Hidden during the launch; shown only if StartGame fails, otherwise closed.
+        // Hidden during the launch; shown if the splash is clicked or StartGame fails, otherwise the
+        // launcher exits with code 0 once the game has run.
         Hide();
 
         if (!gameInfo.StartGame(null, null) || isUiMode || DesignerProperties.GetIsInDesignMode(new DependencyObject()))
@@ -32,7 +33,7 @@ public partial class MainWindow : Window {
             return;
         }
 
-        Close();
+        Environment.Exit(0);
     }
 
     private unsafe void MainWindow_SourceInitialized(object? sender, EventArgs e)
