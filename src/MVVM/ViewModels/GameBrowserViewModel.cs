@@ -109,6 +109,16 @@ public partial class GameBrowserViewModel : ObservableObject, IGameBrowserViewMo
   }
 
   [RelayCommand]
+  public void Refresh()
+  {
+    // The folders are read again, and the selection resets as when the browser opens.
+    Replays = _gameInfo.EnumerateReplays();
+    Mods = _gameInfo.EnumerateMods();
+    SelectedReplay = Replays.FirstOrDefault(r => r.Name != "");
+    SelectedMod = Mods.FirstOrDefault(m => m.Name != "");
+  }
+
+  [RelayCommand]
   public void FixReplay()
   {
     // This uses the same corrupt-marker test as EnableFixReplayButton, so the command does nothing
