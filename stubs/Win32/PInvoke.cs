@@ -83,6 +83,8 @@ namespace Windows.Win32.Graphics.Gdi
     [StructLayout(LayoutKind.Explicit, Size = 220)]
     public struct DEVMODEW
     {
+        [FieldOffset(68)] public ushort dmSize;
+
         [FieldOffset(172)] public uint dmPelsWidth;
 
         [FieldOffset(176)] public uint dmPelsHeight;

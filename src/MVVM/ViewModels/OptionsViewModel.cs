@@ -186,7 +186,8 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
         // Get all display modes for this device
         uint modeNum = 0;
         var modes = new List<DEVMODEW>();
-        var mode = default(DEVMODEW);
+        // EnumDisplaySettings requires dmSize to be set to the structure size before the call.
+        var mode = new DEVMODEW { dmSize = (ushort)Marshal.SizeOf<DEVMODEW>() };
         while (PInvoke.EnumDisplaySettings(targetDevice.DeviceName.ToString(), (ENUM_DISPLAY_SETTINGS_MODE)modeNum++,
                    ref mode))
         {
