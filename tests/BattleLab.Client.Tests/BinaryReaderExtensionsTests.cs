@@ -11,8 +11,9 @@ public class BinaryReaderExtensionsTests
     [Fact]
     public void CharLengthPrefixedStringRewindsTheBytesItDidNotUse()
     {
-        using var reader = Reader(BitConverter.GetBytes(3u), Encoding.UTF8.GetBytes("abcdef"));
+        using var reader = Reader(BitConverter.GetBytes(0u), BitConverter.GetBytes(3u), Encoding.UTF8.GetBytes("abcdef"));
 
+        Assert.Equal("", BinaryReaderExtensions.ReadCharLengthPrefixedString(reader, Encoding.UTF8));
         Assert.Equal("abc", BinaryReaderExtensions.ReadCharLengthPrefixedString(reader, Encoding.UTF8));
         Assert.Equal((byte)'d', reader.ReadByte());
     }

@@ -49,6 +49,11 @@ internal static class BinaryReaderExtensions
 
         // 1. Read the uint length header (4 bytes).
         uint totalCharsToDecode = reader.ReadUInt32();
+        // An empty string has no bytes to read, and the decoder cannot convert into an empty buffer.
+        if (totalCharsToDecode == 0)
+        {
+            return string.Empty;
+        }
 
         // 2. Prepare to read all bytes that comprise totalCharsToDecode chars.
         var decoder = encoding.GetDecoder();
