@@ -151,8 +151,9 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
             var tempSkudefPath = (string?)null;
             var minimumVersionWithModInfo = ReplayConfiguration.MinimumVersionWithModInfo;
             // Older game versions do not carry mod information, so a copy of the skudef is written
-            // with an add-config line for the mod placed ahead of the original lines.
-            if (mod != null && Version.Parse(mod.GameVersion) < Version.Parse(minimumVersionWithModInfo))
+            // with an add-config line for the mod placed ahead of the original lines. A mod whose
+            // game version is "N/A" has no such older version installed and needs no copy.
+            if (mod != null && Version.TryParse(mod.GameVersion, out var modGameVersion) && modGameVersion < Version.Parse(minimumVersionWithModInfo))
             {
                 List<string> skudefLines = ["add-config " + mod.SkudefPath.Replace(Environment.NewLine, @"\")];
                 skudefLines.AddRange(File.ReadAllLines(skudefPath));
