@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -235,7 +236,15 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
             UseShellExecute = true,
             Verb = "runas"
         };
-        Process.Start(startInfo);
+        try
+        {
+            Process.Start(startInfo);
+        }
+        catch (Win32Exception)
+        {
+            // The elevation prompt was declined, so the launcher stays open.
+            return;
+        }
 
         // Close the windows and exit the application
         parent?.Close();
