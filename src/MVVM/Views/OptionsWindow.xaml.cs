@@ -23,15 +23,15 @@ public partial class OptionsWindow : Window
 
   /// <summary>
   /// Lets through only text that parses as an integer, and blocks further digits once the box
-  /// already holds nine characters. This keeps the number typed in within int range (at most
-  /// 999,999,999).
+  /// would hold more than nine characters with the selection replaced. This keeps the number
+  /// typed in within int range (at most 999,999,999).
   /// </summary>
   private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
   {
     if (int.TryParse(e.Text, out int val))
     {
       var textBox = sender as TextBox;
-      e.Handled = textBox != null && textBox.Text.Length >= 9;
+      e.Handled = textBox != null && textBox.Text.Length - textBox.SelectionLength >= 9;
     }
     else
     {
@@ -47,7 +47,7 @@ public partial class OptionsWindow : Window
     if (int.TryParse(e.Text, out int val))
     {
       var textBox = sender as TextBox;
-      e.Handled = textBox != null && textBox.Text.Length >= 6;
+      e.Handled = textBox != null && textBox.Text.Length - textBox.SelectionLength >= 6;
     }
     else
     {
