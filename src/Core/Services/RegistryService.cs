@@ -41,13 +41,15 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
         private T? ReadReg<T>(string valueName, RegistryHive registryBase)
         {
             using RegistryKey hklm = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
-            return hklm.OpenSubKey(Configuration.RootPath)?.GetValue(valueName) is T value ? value : default;
+            using RegistryKey? key = hklm.OpenSubKey(Configuration.RootPath);
+            return key?.GetValue(valueName) is T value ? value : default;
         }
 
         private T? ReadReg<T>(string valueName, string subkey, RegistryHive registryBase)
         {
             using RegistryKey hklm = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
-            return hklm.OpenSubKey(Configuration.RootPath + '\\' + subkey)?.GetValue(valueName) is T value ? value : default;
+            using RegistryKey? key = hklm.OpenSubKey(Configuration.RootPath + '\\' + subkey);
+            return key?.GetValue(valueName) is T value ? value : default;
         }
 
         /// <summary>
@@ -56,7 +58,8 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
         private void WriteReg(string valueName, object data, RegistryValueKind valueKind, RegistryHive registryBase)
         {
             using RegistryKey hklm = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
-            (hklm.OpenSubKey(Configuration.RootPath, true) ?? hklm.CreateSubKey(Configuration.RootPath, true)).SetValue(valueName, data, valueKind);
+            using RegistryKey key = hklm.OpenSubKey(Configuration.RootPath, true) ?? hklm.CreateSubKey(Configuration.RootPath, true);
+            key.SetValue(valueName, data, valueKind);
         }
     }
 }
