@@ -40,15 +40,15 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
         /// </summary>
         private T? ReadReg<T>(string valueName, RegistryHive registryBase)
         {
-            using RegistryKey hklm = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
-            using RegistryKey? key = hklm.OpenSubKey(Configuration.RootPath);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
+            using RegistryKey? key = baseKey.OpenSubKey(Configuration.RootPath);
             return key?.GetValue(valueName) is T value ? value : default;
         }
 
         private T? ReadReg<T>(string valueName, string subkey, RegistryHive registryBase)
         {
-            using RegistryKey hklm = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
-            using RegistryKey? key = hklm.OpenSubKey(Configuration.RootPath + '\\' + subkey);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
+            using RegistryKey? key = baseKey.OpenSubKey(Configuration.RootPath + '\\' + subkey);
             return key?.GetValue(valueName) is T value ? value : default;
         }
 
@@ -57,8 +57,8 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
         /// </summary>
         private void WriteReg(string valueName, object data, RegistryValueKind valueKind, RegistryHive registryBase)
         {
-            using RegistryKey hklm = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
-            using RegistryKey key = hklm.OpenSubKey(Configuration.RootPath, true) ?? hklm.CreateSubKey(Configuration.RootPath, true);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(registryBase, RegistryView.Registry32);
+            using RegistryKey key = baseKey.OpenSubKey(Configuration.RootPath, true) ?? baseKey.CreateSubKey(Configuration.RootPath, true);
             key.SetValue(valueName, data, valueKind);
         }
     }
