@@ -105,8 +105,8 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
                 string ver = parts.Length > 1 ? parts[1] : "1.0"; // Mod version
                 // A line such as "mod-game 1.2" gives "1.2" as the second token. The mod is
                 // flagged when that line or its token is missing.
-                string[] gapVars = File.ReadLines(path).FirstOrDefault(line => line.StartsWith("mod-game"))?.Split(' ') ?? []; // Required game version required to run this mod
-                mods.Add(new(name, ver, gapVars.ElementAtOrDefault(1) ?? safeDefaultVersion, path, gapVars.Length < 2));
+                string[] modGameTokens = File.ReadLines(path).FirstOrDefault(line => line.StartsWith("mod-game"))?.Split(' ') ?? []; // Game version required to run this mod
+                mods.Add(new(name, ver, modGameTokens.ElementAtOrDefault(1) ?? safeDefaultVersion, path, modGameTokens.Length < 2));
             }
 
             // Pad the remaining space with empty mods
@@ -148,7 +148,7 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
                 System.Windows.MessageBox.Show("Could not locate desired version of game.", "Launch Failure", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return false;
             }
-            var tempSkudefPath = (string?)null;
+            string? tempSkudefPath = null;
             var minimumVersionWithModInfo = ReplayConfiguration.MinimumVersionWithModInfo;
             // Older game versions do not carry mod information, so a copy of the skudef is written
             // with an add-config line for the mod placed ahead of the original lines. A mod whose
