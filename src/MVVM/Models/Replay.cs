@@ -1,4 +1,3 @@
-// Models/Replay.cs
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -109,7 +108,7 @@ public record Replay
                     }
                 }
             };
-            var randomSeed = reader.ReadUInt32();
+            var headerLength = reader.ReadUInt32();
             var MagicFlag = ReadCharLengthPrefixedString(reader, Encoding.ASCII);
             // The length-prefixed string keeps its trailing null, hence the "\0" in the
             // comparison.
@@ -127,7 +126,7 @@ public record Replay
 
             var headerFieldBlock = new
             {
-                RandomSeed = randomSeed,
+                HeaderLength = headerLength,
                 Unknown = reader.ReadUInt32(),
                 NullPadding = reader.ReadBytes(replayConfig.NullPaddingLength),
                 GameVersion = ReadCharLengthPrefixedString(reader, Encoding.ASCII),
@@ -247,7 +246,7 @@ public record Replay
                 bytes.Add(b1);
                 bytes.Add(b2);
             }
-            return Encoding.Unicode.GetString(new ReadOnlySpan<byte>(bytes.ToArray()));
+            return Encoding.Unicode.GetString(bytes.ToArray());
         }
 
         void CopyWideStringAsByteArray(string str, List<byte> buffer)
@@ -275,8 +274,8 @@ public record Replay
             using (var reader = new BinaryReader(fileStream, Encoding.UTF8))
             {
                 outputBuffer.AddRange(ReadAndCheckMagic(reader, replayConfig.HeaderMagic));
-                byte numLocalPlayers = CopyByte(reader);
-                outputBuffer.Add(numLocalPlayers);
+                byte replayType = CopyByte(reader);
+                outputBuffer.Add(replayType);
                 // Matches the header in FromFile: four uint32 version parts plus two single bytes,
                 // 16 + 2 = 18.
                 int headerSkip = 18;
@@ -291,26 +290,26 @@ public record Replay
                     CopyWideStringAsByteArray(s + "\0", outputBuffer);
                 }
 
-                byte generalsCount = CopyByte(reader);
-                outputBuffer.Add(generalsCount);
+                byte playerCount = CopyByte(reader);
+                outputBuffer.Add(playerCount);
                 // The extra pass copies the final entry that FromFile reads as LastPlayer.
-                for (int i = 0; i < generalsCount + 1; i++)
+                for (int i = 0; i < playerCount + 1; i++)
                 {
                     CopyFixed(reader, outputBuffer, 4);
                     var wstr = ReadNullTerminatedWideString(reader);
                     CopyWideStringAsByteArray(wstr + "\0", outputBuffer);
-                    // An entry carries one more byte only when the byte after the header magic
-                    // equals 5.
-                    if (numLocalPlayers == 5)
+                    // An entry carries one more byte only in an online or network replay, as in
+                    // FromFile.
+                    if (replayType == (byte)ReplayTypes.OnlineOrNetwork)
                         outputBuffer.Add(CopyByte(reader));
                 }
 
-                uint randomSeed = CopyUInt32(reader);
-                outputBuffer.AddRange(BitConverter.GetBytes(randomSeed));
+                uint headerLength = CopyUInt32(reader);
+                outputBuffer.AddRange(BitConverter.GetBytes(headerLength));
                 CopyFixed(reader, outputBuffer, 4);
 
                 outputBuffer.AddRange(ReadAndCheckMagic(reader, "CNC3RPL\0"));
-                CopyFixed(reader, outputBuffer, (int)randomSeed - 8);
+                CopyFixed(reader, outputBuffer, (int)headerLength - 8);
 
                 byte[] currentMagicBytes = new byte[4];
                 var expectedTerminator = new byte[] { 0xFF, 0xFF, 0xFF, 0x7F };
