@@ -40,7 +40,7 @@ namespace BRAVIFEN.BattleLab.Client.MVVM.Models
             // setting. A candidate is used only when it parses as a number.
             preferredGameVersion = TryRemoveArgWithValue("-runver", out var existingPreferredGameVersion, ref argsList) && double.TryParse(existingPreferredGameVersion, out _) ? existingPreferredGameVersion! : PreferredGameVersion;
             preferredGameVersion = mod != null && double.TryParse(mod.GameVersion, out _) ? mod.GameVersion : preferredGameVersion;
-            preferredGameVersion = replay != null && double.TryParse(replay.GameVersion?.ToString(), out _) ? replay.GameVersion!.ToString()! : preferredGameVersion;
+            preferredGameVersion = replay != null && double.TryParse(replay.GameVersion, out _) ? replay.GameVersion : preferredGameVersion;
 
             // Write all arguments to a single string and trim the additional arguments
             const char argSeparator = ' ';
