@@ -27,7 +27,7 @@ public partial class MainWindow : Window {
         // launcher exits with code 0 once the game has run.
         Hide();
 
-        if (!gameInfo.StartGame(null, null) || isUiMode || DesignerProperties.GetIsInDesignMode(new DependencyObject()))
+        if (!gameInfo.StartGame(null, null))
         {
             Show();
             return;
