@@ -26,9 +26,9 @@ public partial class OptionsWindow : Window
   /// would hold more than nine characters with the selection replaced. This keeps the number
   /// typed in within int range (at most 999,999,999).
   /// </summary>
-  private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+  private void ResolutionTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
   {
-    if (int.TryParse(e.Text, out int val))
+    if (int.TryParse(e.Text, out _))
     {
       var textBox = sender as TextBox;
       e.Handled = textBox != null && textBox.Text.Length - textBox.SelectionLength >= 9;
@@ -42,9 +42,9 @@ public partial class OptionsWindow : Window
   /// <summary>
   /// Same digit-only filter, with a six-character cap.
   /// </summary>
-  private void TextBox_PreviewTextInput2(object sender, TextCompositionEventArgs e)
+  private void PositionTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
   {
-    if (int.TryParse(e.Text, out int val))
+    if (int.TryParse(e.Text, out _))
     {
       var textBox = sender as TextBox;
       e.Handled = textBox != null && textBox.Text.Length - textBox.SelectionLength >= 6;
