@@ -59,7 +59,7 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
     // Version settings
     [ObservableProperty] private List<string>? _availableVersions = new();
 
-    [ObservableProperty] private string? _selectedVersion = $"";
+    [ObservableProperty] private string? _selectedVersion = "";
 
     public bool EnableCustomResolution => SelectedResolutionIndex == 1;
     public bool EnableCustomPosition => SelectedPositionIndex == 1;
