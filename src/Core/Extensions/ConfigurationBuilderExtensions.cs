@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 
-public static class ServiceCollectionExtensions
+public static class ConfigurationBuilderExtensions
 {
     /// <summary>
     /// Adds an embedded JSON resource as a configuration source. Throws FileNotFoundException if no
