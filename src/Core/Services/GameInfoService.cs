@@ -92,11 +92,11 @@ namespace BRAVIFEN.BattleLab.Client.Core.Services
             string modsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), registry.UserDataLeafName, "Mods");
             Directory.CreateDirectory(modsFolder);
             List<string> versions = GetAllSupportedVersions();
-            string defaultVer = ReplayConfiguration.MinimumVersionWithModInfo; // Do not want to use a game version where the mod information was not stored
+            string minimumVersionWithModInfo = ReplayConfiguration.MinimumVersionWithModInfo; // Do not want to use a game version where the mod information was not stored
             // Versions are newest first, so index + 1 is the next older version. If the minimum
             // version is not installed, IndexOf returns -1 and this picks the newest version. If
             // it is the oldest, the result is "N/A".
-            string safeDefaultVersion = versions.ElementAtOrDefault(versions.IndexOf(defaultVer) + 1) ?? "N/A";
+            string safeDefaultVersion = versions.ElementAtOrDefault(versions.IndexOf(minimumVersionWithModInfo) + 1) ?? "N/A";
             List<Mod> mods = [];
             foreach (string path in Directory.EnumerateFiles(modsFolder, "*_*.skudef", SearchOption.AllDirectories))
             {
