@@ -133,11 +133,11 @@ public partial class OptionsViewModel : ObservableObject, IOptionsViewModel
         // Language settings
         // Each *.csf file name gives a language. For example, German.csf gives key
         // LANGUAGENAME.GERMAN and stored value "german".
-        var installFiles = Directory.EnumerateFiles(Path.Combine(registry.InstallPath, "Launcher"), "*.csf")
+        var installedLanguages = Directory.EnumerateFiles(Path.Combine(registry.InstallPath, "Launcher"), "*.csf")
             .Select(Path.GetFileNameWithoutExtension)
             .Cast<string>()
             .Select(lang => lang.ToUpperInvariant());
-        foreach (var lang in installFiles)
+        foreach (var lang in installedLanguages)
         {
             var displayName = Application.Current.TryFindResource($"LANGUAGENAME.{lang}") as string;
             displayName ??= $"MISSING: LANGUAGENAME.{lang}";
