@@ -23,11 +23,11 @@ public class ResourceManager : IResourceManager
     private readonly IUserSettingsProvider userSettingsProvider;
 
     public ResourceManager(IOptions<ClientConfig> configurationOptions, IRegistryService registry,
-        IUserSettingsProvider userConfigProvider)
+        IUserSettingsProvider userSettingsProvider)
     {
         this.configurationOptions = configurationOptions;
         this.registry = registry;
-        this.userSettingsProvider = userConfigProvider;
+        this.userSettingsProvider = userSettingsProvider;
     }
 
     private ClientConfig Configuration => this.configurationOptions.Value;
